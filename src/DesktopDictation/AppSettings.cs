@@ -1,0 +1,26 @@
+using System.Configuration;
+
+namespace DesktopDictation
+{
+    /// <summary>
+    /// Reads the program's appSettings; a key that is not there gives the default.
+    /// </summary>
+    public static class AppSettings
+    {
+        public static string get(string key, string defaultValue)
+        {
+            return ConfigurationManager.AppSettings[key] ?? defaultValue;
+        }
+
+        /// <summary>
+        /// "Y" and "true" read as true, as the other settings use Y/N.
+        /// </summary>
+        public static bool get(string key, bool defaultValue)
+        {
+            string value = ConfigurationManager.AppSettings[key];
+            if (value == null)
+                return defaultValue;
+            return value == "Y" || value.ToLowerInvariant() == "true";
+        }
+    }
+}

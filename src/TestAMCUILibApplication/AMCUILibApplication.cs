@@ -249,6 +249,7 @@ namespace TestAMCUILibApplication
             }
             recCtrl.SetRecognizer(recognizer, userManager, userSettings);
             m_AsyncRecognizer = recognizer;
+            recognizer.resultFinalized += recognizer_resultFinalized;
         }
 
         private void recognizer_resultFinalized(AsyncRecognizer rec, AsyncResult result)

@@ -4,19 +4,13 @@ using ANYMODALCAPTURECTRLLib;
 
 namespace AnyModalCaptureUILib
 {
-    /// <summary>
-    /// The small top-most bar the user works from: Record, Login, and Editor once there is one.
-    /// </summary>
     public class ControlBar : IDisposable
     {
-        private const string Title = "Dictation";
-
         private readonly RecordingControl recordingControl_;
-        private readonly DictationControl dictationControl_;
         private readonly ToolsFormCollection toolsForm_;
         private readonly Form form_ = new Form
         {
-            Text = Title,
+            Text = "Dictation",
             FormBorderStyle = FormBorderStyle.FixedToolWindow,
             TopMost = true,
             ClientSize = new System.Drawing.Size(260, 35),
@@ -29,7 +23,6 @@ namespace AnyModalCaptureUILib
         public ControlBar(RecordingControl recordingControl, DictationControl dictationControl, ToolsFormCollection toolsForm)
         {
             recordingControl_ = recordingControl;
-            dictationControl_ = dictationControl;
             toolsForm_ = toolsForm;
             form_.Controls.Add(buttons_);
             recordButton_ = addButton("Record", recordButton_Click);
@@ -47,7 +40,7 @@ namespace AnyModalCaptureUILib
         public void setRecognizer(AsyncRecognizer recognizer, UserManager userManager, UserSettings userSettings)
         {
             recognizer_ = recognizer;
-            form_.Text = Title + " - " + userSettings.getUserName();
+            form_.Text = "Dictation - " + userSettings.getUserName();
         }
 
         public void Show()

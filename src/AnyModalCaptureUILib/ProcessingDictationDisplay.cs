@@ -4,12 +4,8 @@ using ANYMODALCAPTURECTRLLib;
 
 namespace AnyModalCaptureUILib
 {
-    /// <summary>
-    /// The spinner: a small window shown from processingStarted until resultFinalized.
-    /// </summary>
     public class ProcessingDictationDisplay : IDisposable
     {
-        private readonly DictationControl dictationControl_;
         private readonly Form form_ = new Form
         {
             Text = "Processing dictation",
@@ -22,7 +18,6 @@ namespace AnyModalCaptureUILib
 
         public ProcessingDictationDisplay(DictationControl dictationControl)
         {
-            dictationControl_ = dictationControl;
             form_.Controls.Add(new Label { Text = "Processing...", Dock = DockStyle.Fill });
         }
 

@@ -38,10 +38,8 @@ namespace AnyModalCaptureUILib
                 recognizer_.stopRecording();
         }
 
-        /// <summary>
-        /// Recording can also be stopped elsewhere (dictation disabled, a new login), and
-        /// every stop starts processing, so this is where recording is known to have ended.
-        /// </summary>
+        // Recording is also stopped elsewhere (dictation disabled, a new login); every stop
+        // starts processing.
         private void recognizer_processingStarted(AsyncRecognizer rec)
         {
             setRecording(false);

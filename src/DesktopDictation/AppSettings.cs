@@ -2,9 +2,6 @@ using System.Configuration;
 
 namespace DesktopDictation
 {
-    /// <summary>
-    /// Reads the program's appSettings; a key that is not there gives the default.
-    /// </summary>
     public static class AppSettings
     {
         public static string get(string key, string defaultValue)

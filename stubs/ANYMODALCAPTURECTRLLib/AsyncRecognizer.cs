@@ -1,6 +1,6 @@
 // Stand-in for the speech-recognition control and its server, which are not to be had here: a
 // connected recognizer records what Microphone.Say hands it and, when recording stops, finalizes
-// it as one result for the target window.
+// that text as one result for the target window.
 using System;
 using System.Collections.Generic;
 
@@ -68,10 +68,15 @@ namespace ANYMODALCAPTURECTRLLib
             recording_ = false;
             if (processingStarted != null)
                 processingStarted(this);
-            AsyncResultAlternative alternative = new AsyncResultAlternative(targetWindow_.ToString(),
-                string.Join(" ", heard_), "", fieldType_);
+            AsyncResultAlternative heard = new AsyncResultAlternative
+            {
+                fieldId = targetWindow_.ToString(),
+                text = string.Join(" ", heard_),
+                detail = "",
+                fieldType = fieldType_,
+            };
             if (resultFinalized != null)
-                resultFinalized(this, new AsyncResult(new object[] { alternative }));
+                resultFinalized(this, new AsyncResult { alternatives = new object[] { heard } });
         }
 
         private void microphone_Heard(string text, string fieldType)
@@ -83,35 +88,19 @@ namespace ANYMODALCAPTURECTRLLib
 
     public class AsyncResult
     {
-        private readonly object alternatives_;
+        internal object alternatives;
 
-        public AsyncResult(object[] alternatives)
-        {
-            alternatives_ = alternatives;
-        }
-
-        public object getResultAlternatives()
-        {
-            return alternatives_;
-        }
+        public object getResultAlternatives() { return alternatives; }
     }
 
     public class AsyncResultAlternative
     {
-        private readonly string fieldId_, text_, detail_, fieldType_;
+        internal string fieldId, text, detail, fieldType;
 
-        public AsyncResultAlternative(string fieldId, string text, string detail, string fieldType)
-        {
-            fieldId_ = fieldId;
-            text_ = text;
-            detail_ = detail;
-            fieldType_ = fieldType;
-        }
-
-        public string getFieldId() { return fieldId_; }
-        public string getText() { return text_; }
-        public string getDetail() { return detail_; }
-        public string getFieldType() { return fieldType_; }
+        public string getFieldId() { return fieldId; }
+        public string getText() { return text; }
+        public string getDetail() { return detail; }
+        public string getFieldType() { return fieldType; }
     }
 
     /// <summary>

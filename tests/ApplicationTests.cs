@@ -186,7 +186,7 @@ public class ApplicationTests : IDisposable
     }
 
     [Fact]
-    public void ResultKinds_AreQueuedNewestFirst_AndEmptyResultPostsNothing()
+    public void ResultKinds_AreQueuedOldestFirst_AndEmptyResultPostsNothing()
     {
         LoggedIn();
         app_.setDicataionTarged(4242, 77, 1025);
@@ -195,8 +195,8 @@ public class ApplicationTests : IDisposable
         Dictate("", "DICTATION");
         Dictate("ignored", "OTHER");
         Assert.Equal(new[] { "77 1025 0 0", "77 1025 2 0", "77 1025 3 0" }, File.ReadAllLines(messages_));
-        Assert.Equal("open file", app_.getNextPhrase(0));
         Assert.Equal("select this", app_.getNextPhrase(0));
+        Assert.Equal("open file", app_.getNextPhrase(0));
     }
 
     [Fact]

@@ -175,8 +175,8 @@ namespace TestAMCUILibApplication
             DesktopDictation.Logging.Logger = logger;
             log4net.Config.XmlConfigurator.Configure();
             DesktopDictation.Logging.writeLine("instantiating AMCUILib application context");
-            // Any failure while building the components is only written to the console; fields
-            // created after the failure stay null, and later calls rely on them.
+            // A failure while building the components is written to the console and passed on,
+            // since later calls rely on every field being set.
             try
             {
                 amcui = new AnyModalCaptureUI();
@@ -209,6 +209,7 @@ namespace TestAMCUILibApplication
             catch (Exception e)
             {
                 Console.Write(e.ToString());
+                throw;
             }
             Console.Write("out!\n");
         }
@@ -295,7 +296,7 @@ namespace TestAMCUILibApplication
         }
 
         /// <summary>
-        /// Phrases come back newest first, since the last item is taken. An empty queue returns "".
+        /// Phrases come back oldest first, as their messages were posted. An empty queue returns "".
         /// strLen is not used.
         /// </summary>
         public string getNextPhrase(int strLen)
@@ -305,8 +306,8 @@ namespace TestAMCUILibApplication
             int nLastItemIndex = words.Count - 1;
             if (nLastItemIndex >= 0)
             {
-                s = words[nLastItemIndex];
-                words.RemoveAt(nLastItemIndex);
+                s = words[0];
+                words.RemoveAt(0);
             }
 
             return s;

@@ -229,8 +229,7 @@ namespace TestAMCUILibApplication
             // dictationControl can be null if the constructor failed partway.
             if (dictationControl != null)
             {
-                IntPtr hWndZero = new IntPtr(0);
-                dictationControl.setTargetWindow(hWndZero);
+                dictationControl.setTargetWindow(IntPtr.Zero);
             }
         }
 
@@ -258,13 +257,10 @@ namespace TestAMCUILibApplication
             // THE FIRST RESULT IS THE ONE THAT GOT PROCESSED, ASSUME 0
 
             AsyncResultAlternative res = (AsyncResultAlternative)((object[])result.getResultAlternatives())[0];
-            string fieldId = res.getFieldId();
             string text = res.getText();
-            string detail = res.getDetail();
             string fieldType = res.getFieldType();
-            Type type = res.GetType();
 
-            IntPtr nType = (IntPtr)0;
+            IntPtr nType = IntPtr.Zero;
 
             // Forward text to the callback window //
             if ((text.Length > 0) && (callBackWindow != 0))
@@ -303,8 +299,7 @@ namespace TestAMCUILibApplication
         {
             string s = "";
 
-            int nLastItemIndex = words.Count - 1;
-            if (nLastItemIndex >= 0)
+            if (words.Count > 0)
             {
                 s = words[0];
                 words.RemoveAt(0);
@@ -319,13 +314,13 @@ namespace TestAMCUILibApplication
         /// </summary>
         public int isReady()
         {
-            bool b = false;
+            bool connected = false;
 
             if (m_AsyncRecognizer != null &&
                 (int)m_AsyncRecognizer.getConnectionState() == 16)
-                b = true;
+                connected = true;
 
-            if (b && m_nFormsOpen == 0)
+            if (connected && m_nFormsOpen == 0)
                 return 1;
 
             return 0;
@@ -337,31 +332,27 @@ namespace TestAMCUILibApplication
         /// </summary>
         public void setDicataionTarged(int targetHandle, int callBackHandle, uint msg)
         {
-            System.IntPtr hWndZero = (System.IntPtr)0;
-
             callBackWindow = callBackHandle;
             cbmsg = msg;
 
             // Get focus from edit box - this will switch control back to main form
-            PostMessage(callBackWindow, cbmsg, hWndZero, System.IntPtr.Zero);
+            PostMessage(callBackWindow, cbmsg, new IntPtr((int)EFDCommand.CHANGE_FOCUS), System.IntPtr.Zero);
 
             // When the recognizer is not ready, dictation is pointed at no window instead of the
             // requested one.
             if (isReady() == 1)
             {
-                IntPtr hWndTarget = new IntPtr(targetHandle);
-                dictationControl.setTargetWindow(hWndTarget);
+                dictationControl.setTargetWindow(new IntPtr(targetHandle));
             }
             else
             {
-                IntPtr hWndZero2 = new IntPtr(0);
-                dictationControl.setTargetWindow(hWndZero2);
+                dictationControl.setTargetWindow(IntPtr.Zero);
             }
         }
 
         public Form GetMainForm()
         {
-            return (controlBar.GetForm());
+            return controlBar.GetForm();
         }
 
         public void autoLogin()

@@ -72,7 +72,6 @@ namespace ANYMODALCAPTURECTRLLib
             {
                 fieldId = targetWindow_.ToString(),
                 text = string.Join(" ", heard_),
-                detail = "",
                 fieldType = fieldType_,
             };
             if (resultFinalized != null)
@@ -95,11 +94,10 @@ namespace ANYMODALCAPTURECTRLLib
 
     public class AsyncResultAlternative
     {
-        internal string fieldId, text, detail, fieldType;
+        internal string fieldId, text, fieldType;
 
         public string getFieldId() { return fieldId; }
         public string getText() { return text; }
-        public string getDetail() { return detail; }
         public string getFieldType() { return fieldType; }
     }
 

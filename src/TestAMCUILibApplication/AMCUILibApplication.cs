@@ -53,7 +53,7 @@ namespace TestAMCUILibApplication
             // ExceptionObject can be something other than an Exception when non-CLS code throws,
             // so that case only logs a fixed line.
             if (e.ExceptionObject is Exception)
-                LogUnhandledException("CurrentDomainUnhandledException", (e.ExceptionObject as Exception), false);
+                LogUnhandledException("CurrentDomainUnhandledException", e.ExceptionObject as Exception, false);
             else
             {
                 // Nothing further can be done if writing the log fails here, so the failure is
@@ -78,7 +78,7 @@ namespace TestAMCUILibApplication
         {
             // COMException carrying this one HRESULT is dropped before logging, so it never
             // reaches the log or a message box, whichever handler raised it.
-            if (ex is System.Runtime.InteropServices.COMException && (ex as System.Runtime.InteropServices.COMException).ErrorCode == unchecked((int)0x8001010D))
+            if (ex is COMException && (ex as COMException).ErrorCode == unchecked((int)0x8001010D))
             {
                 return;
             }
@@ -270,22 +270,22 @@ namespace TestAMCUILibApplication
                     switch (fieldType)
                     {
                         case "DICTATION":
-                            nType = new IntPtr((int)FDConstants.EFDCommand.DICTATION);
+                            nType = new IntPtr((int)EFDCommand.DICTATION);
                             break;
                         case "TEXTSELECTION":
-                            nType = new IntPtr((int)FDConstants.EFDCommand.TEXTSELECTION);
+                            nType = new IntPtr((int)EFDCommand.TEXTSELECTION);
                             break;
                         case "GRAMMAR":
-                            nType = new IntPtr((int)FDConstants.EFDCommand.GRAMMAR);
+                            nType = new IntPtr((int)EFDCommand.GRAMMAR);
                             break;
                     }
 
                     // Each phrase is queued before the message is posted, so the callback window
                     // finds it when it calls getNextPhrase.
-                    if (nType != System.IntPtr.Zero)
+                    if (nType != IntPtr.Zero)
                     {
                         words.Add(text);
-                        PostMessage(callBackWindow, cbmsg, nType, System.IntPtr.Zero);
+                        PostMessage(callBackWindow, cbmsg, nType, IntPtr.Zero);
                     }
                 }
             }
@@ -336,7 +336,7 @@ namespace TestAMCUILibApplication
             cbmsg = msg;
 
             // Get focus from edit box - this will switch control back to main form
-            PostMessage(callBackWindow, cbmsg, new IntPtr((int)EFDCommand.CHANGE_FOCUS), System.IntPtr.Zero);
+            PostMessage(callBackWindow, cbmsg, new IntPtr((int)EFDCommand.CHANGE_FOCUS), IntPtr.Zero);
 
             // When the recognizer is not ready, dictation is pointed at no window instead of the
             // requested one.

@@ -226,7 +226,7 @@ namespace TestAMCUILibApplication
         void toolsForm_FormOpened(FormIdentifier formId)
         {
             m_nFormsOpen++;
-            // dictationControl can be null if the constructor failed partway.
+            // This handler is attached only after dictationControl is set; the check is a guard.
             if (dictationControl != null)
             {
                 dictationControl.setTargetWindow(IntPtr.Zero);
